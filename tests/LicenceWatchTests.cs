@@ -259,5 +259,13 @@ public class LicenceWatchTests
 		Assert.That(control.Location, Is.EqualTo(new Point(25, 37)));
 		Call(control, "OnMouseMove", new MouseEventArgs(MouseButtons.Right, 0, 40, 40, 0));
 		Assert.That(control.Location, Is.EqualTo(new Point(25, 37)));
+
+		Bitmap gif = new Bitmap(new MemoryStream(Convert.FromBase64String("R0lGODlhAgACAPAAAP8AAAAAACH5BAABAAAAIf8LTkVUU0NBUEUyLjADAQAAACwAAAAAAgACAAACAoRRACH5BAABAAAALAAAAAACAAIAgAAA/wAAAAIChFEAOw==")));
+		control.Image = gif;
+		control.Animating = true;
+		control.Dispose();
+		Thread.Sleep(300);
+		ImageAnimator.UpdateFrames(gif);
+		Assert.That(gif.GetPixel(0, 0).ToArgb(), Is.EqualTo(Color.Red.ToArgb()), "animation stops when the control is disposed");
 	}
 }

@@ -87,6 +87,7 @@ namespace Animation
 		{
 			if( disposing )
 			{
+				Animating = false;
 				if(components != null)
 					components.Dispose();
 			}

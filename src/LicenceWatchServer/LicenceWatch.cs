@@ -136,7 +136,7 @@ namespace LicenceWatchServer
 		
 		private	void StartDialog(){
 			try{
-				NotifyIcon notifyIcon1 = new NotifyIcon();
+				NotifyIcon notifyIcon1;
 				
 				notifyIcon1 =	new System.Windows.Forms.NotifyIcon(this.components);
 				notifyIcon1.Visible =true;
