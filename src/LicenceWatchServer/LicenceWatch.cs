@@ -25,7 +25,7 @@ namespace LicenceWatchServer
 		
 		const int PeriodControlComputersLives = 3000;
 		
-		const int MaxInervalComputersLives    =60;
+		const int MaxIntervalComputersLives    =60;
 		
 		
 		public static Form hostForm;
@@ -482,7 +482,7 @@ namespace LicenceWatchServer
 			prevControlComputersLives = DateTime.Now;
 			
 			lock(watchData){
-				watchData.CheckTimeIntervalAllComputers(MaxInervalComputersLives);
+				watchData.CheckTimeIntervalAllComputers(MaxIntervalComputersLives);
 			}
 		}
 		
