@@ -92,7 +92,7 @@ namespace LicenceWatchServer
 		
 		// Controlling thread for 1)close  thread of waitnig connection
 		//                        2)packing while thread StartDialog creates Gui
-		AutoResetEvent are1  =new AutoResetEvent(false);
+		AutoResetEvent guiCreated  =new AutoResetEvent(false);
 		
 		
 		public LicenceWatch():base()
@@ -111,11 +111,11 @@ namespace LicenceWatchServer
 			//
 			//  Start wait/accept connections thread
 			//
-			are1 = new AutoResetEvent(false);
+			guiCreated = new AutoResetEvent(false);
 			StartThreadDialog();
-			are1.WaitOne();
-			are1.Close();	
-			are1=null;
+			guiCreated.WaitOne();
+			guiCreated.Close();	
+			guiCreated=null;
 		}
 
 		~LicenceWatch()
@@ -451,7 +451,7 @@ namespace LicenceWatchServer
 			
 			
 			//indicate for main work thread
-			are1.Set();
+			guiCreated.Set();
 		}
 		
 
