@@ -15,7 +15,7 @@ namespace Animation
 		}
 
 		private bool currentlyAnimating = false;
-		private bool IscurrentlyAnimating = false;
+		private bool imageAnimatorCalled = false;
 		
 		public bool Animating
 		{
@@ -25,7 +25,7 @@ namespace Animation
 				currentlyAnimating = value;
 				if (animatedImage != null)
 				{
-						IscurrentlyAnimating = true;
+						imageAnimatorCalled = true;
 
 					if (currentlyAnimating)
 						ImageAnimator.Animate(animatedImage, new EventHandler(this.OnFrameChanged));
@@ -55,7 +55,7 @@ namespace Animation
 			if(animatedImage != null)
 			{
 			// Begin the animation only once.
-				if (currentlyAnimating && !IscurrentlyAnimating)     
+				if (currentlyAnimating && !imageAnimatorCalled)     
 				{
 					Animating = true;
 				}
