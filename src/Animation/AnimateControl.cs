@@ -128,8 +128,7 @@ namespace Animation
 
 			if (e.Button == MouseButtons.Left){
 				int X,Y;
-				Point pt=this.Location; 
-				X = (pt.X + (e.X - Xstart));
+				X = (this.Location.X + (e.X - Xstart));
 				Y = (this.Location.Y + (e.Y - Ystart));
 				this.Location  = new System.Drawing.Point(X, Y); 
         	  
